@@ -118,6 +118,8 @@ namespace GarroNia
             // clip, which the full-clip draw of dim does.
             SetStyle(ControlStyles.UserPaint | ControlStyles.Opaque
                      | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
+            // Mono's double buffer shows an Opaque form one paint late, so there it paints directly.
+            if (Type.GetType("Mono.Runtime") != null) SetStyle(ControlStyles.OptimizedDoubleBuffer, false);
 
             flashTimer.Interval = 1400;
             // A flash message stays in the size label for 1.4 s after the latest SetFlash call.

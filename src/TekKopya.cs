@@ -168,7 +168,7 @@ namespace GarroNia
             return new Version(0, 0, 0, 0);
         }
 
-        static Version Mine
+        internal static Version Mine
         {
             get { return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version; }
         }
