@@ -1512,7 +1512,7 @@ namespace GarroNia
         {
             if (!hasSel) return;
             using (Bitmap crop = RenderFinal())
-                try { Clipboard.SetImage(crop); } catch { }
+                try { Clipboard.SetImage(new Bitmap(crop)); } catch { } // Mono keeps the image itself until it is pasted
             // The screen rectangle is taken before Close, while the form still has its position
             // and handle.
             Rectangle r = RectangleToScreen(sel);
@@ -1588,9 +1588,11 @@ namespace GarroNia
         {
             if (!hasSel) return;
             using (Bitmap crop = RenderFinal())
-                try { Clipboard.SetImage(crop); } catch { }
+                try { Clipboard.SetImage(new Bitmap(crop)); } catch { } // Mono keeps the image itself until it is pasted
             // The URL is opened through the shell, so the default browser handles it.
-            try { Process.Start("https://images.google.com/"); } catch { }
+            // Mono on Linux no longer passes a URL on to xdg-open by itself, so it is asked directly.
+            try { Process.Start("https://images.google.com/"); }
+            catch { try { Process.Start("xdg-open", "https://images.google.com/"); } catch { } }
             if (Notify != null) Notify(T.S("Google'da ara"),
                 T.S("Görsel panoya kopyalandı. Açılan sayfada kamera simgesine tıklayıp Ctrl+V ile yapıştırın."));
             Close();

@@ -295,7 +295,7 @@ namespace GarroNia
                         if (st.Watermark) Util.DrawWatermark(toSave);
                         toSave.Save(path, System.Drawing.Imaging.ImageFormat.Png);
                         // A clipboard failure is ignored, so the saved-file notice still shows.
-                        try { Clipboard.SetImage(toSave); } catch { }
+                        try { Clipboard.SetImage(new Bitmap(toSave)); } catch { } // Mono keeps the image itself until it is pasted
                     }
                     lastPath = path;
                     tray.ShowBalloonTip(3000, T.S("Tam ekran kaydedildi"), path + T.S("\n(Panoya da kopyalandı — göstermek için tıklayın)"), ToolTipIcon.Info);

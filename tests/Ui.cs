@@ -79,6 +79,20 @@ namespace GarroNia
             return items.OfType<ToolStripMenuItem>().First(i => i.Text.StartsWith(text, StringComparison.Ordinal));
         }
 
+        /// <summary>Runs act on the first modal dialog that opens (a message box, print or save dialog).</summary>
+        public static void Answer(Action<Form> act)
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+            t.Tick += delegate
+            {
+                Form d = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                if (d == null) return;
+                t.Stop(); t.Dispose();
+                act(d);
+            };
+            t.Start();
+        }
+
         public static void Xdo(string args)
         {
             using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
