@@ -247,12 +247,13 @@ namespace GarroNia
         }
 
         [Fact]
-        public void CopyPutsTheDrawingOnTheClipboardClosesAndPlaysTheToast()
+        public void CopyPutsTheImageOnTheClipboardClosesAndPlaysTheToast()
         {
+            // Mono hands no image back from the clipboard: what the image holds is checked by
+            // ToolsDrawIntoTheCrop on the same RenderFinal.
             using (Picker p = new Picker(Ui.Screen(), Ui.NewSettings()))
             {
                 p.Drag(100, 100, 300, 200);
-                p.Key(Keys.L); p.Drag(120, 150, 280, 150);
                 p.Key(Keys.Control | Keys.C);
                 Assert.True(p.IsDisposed);
             }
