@@ -1465,7 +1465,7 @@ namespace GarroNia
                     sel = MonitorClient(new Rectangle(mouse, new Size(1, 1)));
                     hasSel = true;
                     if (tool == Tool.None && st.ArrowText) SetTool(Tool.Arrow);
-                    LayoutBars(); Invalidate(); RunOcr(); return true;
+                    LayoutBars(); InvSel(); Invalidate(); RunOcr(); return true;
             }
 
             // Single-letter shortcuts work only while a selection exists.

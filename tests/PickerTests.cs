@@ -40,6 +40,11 @@ namespace GarroNia
                 p.Key(Keys.Control | Keys.A);
                 Assert.Equal(SystemInformation.VirtualScreen.Size, p.Sel.Size);
                 Assert.True(Ui.Get<FlowLayoutPanel>(p, "toolBar").Visible);
+                // Shrinking the whole-monitor selection repaints what it leaves (issue 12).
+                p.Invalidations.Clear();
+                p.Drag(p.Sel.Right, p.Sel.Bottom, 1000, 600);
+                Assert.Equal(new Rectangle(0, 0, 1000, 600), p.Sel);
+                Assert.Contains(p.Invalidations, r => r.Contains(500, 760));
                 p.Down(10, 10, MouseButtons.Right);
                 Assert.Equal(Rectangle.Empty, p.Sel);
                 Assert.False(p.IsDisposed);

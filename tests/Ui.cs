@@ -147,5 +147,7 @@ namespace GarroNia
         public bool Key(Keys k) { Message m = new Message(); return ProcessCmdKey(ref m, k); }
         public Rectangle Sel { get { return Ui.Get<bool>(this, "hasSel") ? Ui.Get<Rectangle>(this, "sel") : Rectangle.Empty; } }
         public Bitmap Render() { return (Bitmap)Ui.Call(this, "RenderFinal"); }
+        public readonly System.Collections.Generic.List<Rectangle> Invalidations = new System.Collections.Generic.List<Rectangle>();
+        protected override void OnInvalidated(InvalidateEventArgs e) { Invalidations.Add(e.InvalidRect); base.OnInvalidated(e); }
     }
 }
