@@ -38,12 +38,7 @@ namespace GarroNia
                 Assert.True(Ui.WaitFor(() => (copy = Directory.GetDirectories("/proc").Select(Path.GetFileName)
                     .FirstOrDefault(p => Cmdline(p).Contains(installed + " --updated"))) != null));
                 string title = "Updated: version " + Installer.Mine;
-                Assert.True(Ui.WaitFor(() =>
-                {
-                    var p = Process.Start(new ProcessStartInfo("xdotool", "search --name \"" + title + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-                    string found = p.StandardOutput.ReadToEnd(); p.WaitForExit();
-                    return found.Trim().Length > 0;
-                }, 15000));
+                Assert.True(Ui.WaitFor(() => Ui.Xdo("search --name \"" + title + "\"").Trim().Length > 0, 15000));
             }
             finally { if (copy != null) Process.Start("kill", copy).WaitForExit(); }
         }

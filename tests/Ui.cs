@@ -93,10 +93,14 @@ namespace GarroNia
             t.Start();
         }
 
-        public static void Xdo(string args)
+        public static string Xdo(string args)
         {
-            using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
+            using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
+                return output;
+            }
         }
 
         /// <summary>A program of that name first on PATH that writes its arguments into the returned file.</summary>
