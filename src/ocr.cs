@@ -271,9 +271,9 @@ foreach ($line in $res.Lines) { Write-Output $line.Text }
                 using (Process p = new Process())
                 {
                     p.StartInfo = psi;
-                    // Standard error is read asynchronously while standard output is read
-                    // synchronously, so neither pipe can fill and block the other. The handler
-                    // runs on another thread, hence the lock.
+                    // Both pipes are read asynchronously, so neither can fill and block the other,
+                    // and the 30-second wait below covers the whole run. The error handler runs on
+                    // another thread, hence the lock.
                     p.ErrorDataReceived += delegate(object s, DataReceivedEventArgs e)
                     {
                         if (e.Data != null) lock (err) { err.AppendLine(e.Data); }
@@ -282,15 +282,17 @@ foreach ($line in $res.Lines) { Write-Output $line.Text }
                     p.BeginErrorReadLine();
                     p.StandardInput.Write(Script);
                     p.StandardInput.Close();
-                    // ReadToEnd blocks until PowerShell closes its output, so the 30-second wait
-                    // below only covers the time after that.
-                    string output = p.StandardOutput.ReadToEnd();
+                    Task<string> read = p.StandardOutput.ReadToEndAsync();
                     if (!p.WaitForExit(30000))
                     {
                         try { p.Kill(); } catch { }
                         error = T.S("Metin okuma zaman aşımına uğradı.");
                         return string.Empty;
                     }
+                    // The wait without a limit also waits until standard error has been read to
+                    // the end.
+                    p.WaitForExit();
+                    string output = read.Result;
                     // Checked before the exit code, because the script exits with code 2 after
                     // printing this marker.
                     if (output.Contains("##NOENGINE##"))
@@ -301,7 +303,8 @@ foreach ($line in $res.Lines) { Write-Output $line.Text }
                     // A non-zero exit that still produced text is treated as success.
                     if (p.ExitCode != 0 && output.Trim().Length == 0)
                     {
-                        string detail = err.ToString().Trim();
+                        string detail;
+                        lock (err) { detail = err.ToString().Trim(); }
                         int nl = detail.IndexOf('\n');
                         // Only the first line of standard error is shown.
                         if (nl > 0) detail = detail.Substring(0, nl);

@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -62,16 +64,31 @@ namespace GarroNia
         }
 
         [Fact]
-        public void OcrWithoutPowerShellSaysWindowsIsNeeded()
+        public void OcrWithoutPowerShellSaysWindowsIsNeededAndAStalledOneTimesOut()
         {
             string cwd = Environment.CurrentDirectory;
             try
             {
                 Environment.CurrentDirectory = Path.GetTempPath();
-                string err;
+                string err = null;
                 using (Bitmap b = Ui.Screen())
                     Assert.Equal("", Ocr.Run(b, "en", out err));
                 Assert.StartsWith("Could not read text (requires Windows 10/11).\r\n(", err);
+
+                // A PowerShell that stalls with its output open is stopped after 30 s.
+                string dir = Path.Combine(Path.GetTempPath(), "stalled"), ps = dir + "/WindowsPowerShell/v1.0/powershell.exe";
+                Directory.CreateDirectory(Path.GetDirectoryName(ps));
+                File.WriteAllText(ps, "#!/bin/sh\nexec sleep 60\n");
+                Process.Start("chmod", "+x " + ps).WaitForExit();
+                File.Copy(ps, dir + "/WindowsPowerShell\\v1.0\\powershell.exe", true);
+                Environment.CurrentDirectory = dir;
+                using (Bitmap b = Ui.Screen())
+                {
+                    Task<string> run = Task.Run(() => Ocr.Run(b, "en", out err));
+                    Assert.True(run.Wait(45000));
+                    Assert.Equal("", run.Result);
+                }
+                Assert.StartsWith("Text recognition timed out.\r\n(", err);
             }
             finally { Environment.CurrentDirectory = cwd; }
         }
