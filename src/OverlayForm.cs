@@ -1221,7 +1221,9 @@ namespace GarroNia
                 st.FontPx = Math.Max(10, Math.Min(96, st.FontPx + dir * 2));
                 if (edit != null)
                 {
+                    Font old = edit.Font;
                     edit.Font = new Font(Painter.Family, st.FontPx * S, FontStyle.Bold, GraphicsUnit.Pixel);
+                    old.Dispose();
                     PositionEdit();
                 }
                 SetFlash(T.S("Yazı boyutu: ") + st.FontPx);
@@ -1512,7 +1514,9 @@ namespace GarroNia
         {
             if (!hasSel) return;
             using (Bitmap crop = RenderFinal())
-                try { Clipboard.SetImage(new Bitmap(crop)); } catch { } // Mono keeps the image itself until it is pasted
+                try { Clipboard.SetImage(new Bitmap(crop)); } // Mono keeps the image itself until it is pasted
+                catch (Exception ex)
+                { MessageBox.Show(this, T.S("Kopyalanamadı: ") + ex.Message, "GarroNia"); return; }
             // The screen rectangle is taken before Close, while the form still has its position
             // and handle.
             Rectangle r = RectangleToScreen(sel);
@@ -1588,7 +1592,9 @@ namespace GarroNia
         {
             if (!hasSel) return;
             using (Bitmap crop = RenderFinal())
-                try { Clipboard.SetImage(new Bitmap(crop)); } catch { } // Mono keeps the image itself until it is pasted
+                try { Clipboard.SetImage(new Bitmap(crop)); } // Mono keeps the image itself until it is pasted
+                catch (Exception ex)
+                { MessageBox.Show(this, T.S("Kopyalanamadı: ") + ex.Message, "GarroNia"); return; }
             // The URL is opened through the shell, so the default browser handles it.
             // Mono on Linux no longer passes a URL on to xdg-open by itself, so it is asked directly.
             try { Process.Start("https://images.google.com/"); }
