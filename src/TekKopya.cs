@@ -228,19 +228,19 @@ namespace GarroNia
                         File.Copy(Application.ExecutablePath, exe, true);
                         copied = true;
                     }
-                    catch (IOException inv)
+                    catch (IOException ex)
                     {
                         // On the third failed attempt, copies running from the install folder are
                         // killed. CloseOlderInstances skips those whose version is the same or
                         // newer.
                         if (i == 2) CloseSameInstalled();
                         // Only the final failure is logged.
-                        if (i == 14) Program.Log("Kurulum: dosya kopyalanamadı", inv);
+                        if (i == 14) Program.Log("Kurulum: dosya kopyalanamadı", ex);
                         Thread.Sleep(300);
                     }
-                    catch (UnauthorizedAccessException inv)
+                    catch (UnauthorizedAccessException ex)
                     {
-                        if (i == 14) Program.Log("Kurulum: erişim engellendi", inv);
+                        if (i == 14) Program.Log("Kurulum: erişim engellendi", ex);
                         Thread.Sleep(300);
                     }
                 }

@@ -32,7 +32,7 @@ namespace GarroNia
             // Reading Handle forces the window handle to exist; CreateControl alone does not
             // create it for a hidden control, and BeginInvoke throws without a handle.
             invoker = new Control(); invoker.CreateControl();
-            IntPtr gerekli_yalniz_durur = invoker.Handle;
+            IntPtr handle = invoker.Handle;
 
             tray = new NotifyIcon();
             tray.Icon = Util.MakeIcon();

@@ -194,9 +194,9 @@ foreach ($line in $res.Lines) { Write-Output $line.Text }
                         break;
                     }
                 }
-                object decTask = Await(createAsync.Invoke(null, new object[] { ras }), decType);
-                // decTask holds the decoder itself, because Await returns the operation's result.
-                object bitmap = Await(Find(decTask, decType, "GetSoftwareBitmapAsync").Invoke(decTask, null), bmpType);
+                // Await returns the operation's result, the decoder itself.
+                object decoder = Await(createAsync.Invoke(null, new object[] { ras }), decType);
+                object bitmap = Await(Find(decoder, decType, "GetSoftwareBitmapAsync").Invoke(decoder, null), bmpType);
                 try
                 {
                     object resTask = Find(engine, engineType, "RecognizeAsync").Invoke(engine, new object[] { bitmap });
