@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -82,12 +81,11 @@ namespace GarroNia
             {
                 using (GraphicsPath p = new GraphicsPath()) { Icons.RRect(p, r.X, r.Y, r.Width, r.Height, Px(7)); using (SolidBrush b = new SolidBrush(Active ? Util.Orange : Hover)) g.FillPath(b, p); }
             }
-            Color ic = Color.White;
             // The icon sits in a centred 22 px square starting 7 px down. The label band below
             // runs from 32 to 48.
             RectangleF box = new RectangleF((Width - Px(22)) / 2f, Px(7), Px(22), Px(22));
-            if (CustomIcon != null) CustomIcon(g, box, ic);
-            else Icons.Draw(g, IconId, box, ic, Math.Max(1.6f, 1.9f * S));
+            if (CustomIcon != null) CustomIcon(g, box, Color.White);
+            else Icons.Draw(g, IconId, box, Color.White, Math.Max(1.6f, 1.9f * S));
             if (!string.IsNullOrEmpty(Label))
             {
                 // fit the label inside the button width (shrink if needed) so letters are never clipped
@@ -121,8 +119,6 @@ namespace GarroNia
 
     internal static class Icons // line icons (Lucide-ish), 24x24 viewbox
     {
-        static Dictionary<string, int> bd;
-
         public static void Draw(Graphics g, string id, RectangleF box, Color c, float sw)
         {
             g.SmoothingMode = SmoothingMode.AntiAlias;

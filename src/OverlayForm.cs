@@ -755,8 +755,7 @@ namespace GarroNia
 
             toolBar.Visible = actionBar.Visible = true;
 
-            bool show = ocrVisible;
-            if (show)
+            if (ocrVisible)
             {
                 Size ps = ocrPanel.Size;
                 Rectangle a = new Rectangle(toolBar.Location, ts);
@@ -795,7 +794,7 @@ namespace GarroNia
                 }
                 ocrPanel.Location = best;
             }
-            ocrPanel.Visible = show;
+            ocrPanel.Visible = ocrVisible;
             // The bars stay above the panel where they overlap.
             toolBar.BringToFront(); actionBar.BringToFront();
         }
@@ -923,9 +922,8 @@ namespace GarroNia
             // Rozet, seçimle çakışmıyorsa çizilir
             PaintBadge(g, clip, s);
 
-            // With a selection there is nothing more to draw here.
-            if (s.Width > 0 && s.Height > 0) { }
-            else if (drag == Drag.None)
+            // With a selection, or while one is being dragged, the hint and the crosshair are left out.
+            if ((s.Width <= 0 || s.Height <= 0) && drag == Drag.None)
             {
                 // Boş ekranda talimat (çoklu ekranda ana ekranın ortasında)
                 Rectangle pr = Screen.PrimaryScreen.Bounds;

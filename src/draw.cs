@@ -205,7 +205,7 @@ namespace GarroNia
                     gp.AddLine(x + w, y + h - eh, x + w, y + eh);
                     break;
                 }
-                default: // 0 Dikdörtgen + 7 Kare
+                default: // 0 Dikdörtgen, 1 Kare, 7 İşlem
                     gp.AddRectangle(new RectangleF(x, y, w, h)); break;
             }
             return gp;
