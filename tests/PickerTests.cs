@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GarroNia
 {
-    // Jobs 14–24: the area picker, driven through its own input handlers over a drawn screen.
+    // The area picker, driven through its own input handlers over a drawn screen.
     public class PickerTests
     {
         static readonly Color Red = Color.FromArgb(235, 40, 40);
@@ -40,7 +40,7 @@ namespace GarroNia
                 p.Key(Keys.Control | Keys.A);
                 Assert.Equal(SystemInformation.VirtualScreen.Size, p.Sel.Size);
                 Assert.True(Ui.Get<FlowLayoutPanel>(p, "toolBar").Visible);
-                // Shrinking the whole-monitor selection repaints what it leaves (issue 12).
+                // Shrinking the whole-monitor selection repaints what it leaves.
                 p.Invalidations.Clear();
                 p.Drag(p.Sel.Right, p.Sel.Bottom, 1000, 600);
                 Assert.Equal(new Rectangle(0, 0, 1000, 600), p.Sel);

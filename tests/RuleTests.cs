@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GarroNia
 {
-    // The rules the jobs rest on: translation, settings file, formats, OCR errors, picker limits.
+    // The rules the tray and the picker rest on: translation, settings file, formats, OCR errors, picker limits.
     public class RuleTests
     {
         [Fact]

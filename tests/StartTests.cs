@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GarroNia
 {
-    // Jobs 1–5: starting the program, the splash, the welcome window and error reports.
+    // Starting the program, the splash, the welcome window and error reports.
     public class StartTests
     {
         static string Cmdline(string pid)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GarroNia
 {
-    // Jobs 6–13: the tray, its menu and the PrtScn key, as TrayContext joins them.
+    // The tray, its menu and the PrtScn key, as TrayContext joins them.
     public class TrayTests
     {
         internal static void Exit(TrayContext tc)
